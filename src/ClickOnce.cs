@@ -59,7 +59,7 @@ namespace clickonce
                         throw new Exception("Icon not found at: '" + appLocation + "'");
                     }
 
-                    RegistryKey uninstallKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
+                    using RegistryKey uninstallKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
                     if (uninstallKey == null)
                     {
                         throw new Exception("Uninstall key not found");
@@ -70,7 +70,7 @@ namespace clickonce
                     {
                         // Opened writable so DisplayIcon can be set; only the first subkey whose
                         // DisplayName matches exactly gets the icon.
-                        var subKey = uninstallKey.OpenSubKey(subKeyName, true);
+                        using var subKey = uninstallKey.OpenSubKey(subKeyName, true);
                         var displayNameValue = subKey.GetValue("DisplayName");
                         // Entries without a DisplayName are skipped, and the match is
                         // case-sensitive.

@@ -28,11 +28,21 @@ namespace clickonce.Tests
             Environment.SetEnvironmentVariable("CLICKONCE_FIRST_RUN", firstRun);
         }
 
-        private RegistryKey Entry(string name, string displayName)
+        private void Entry(string name, string displayName)
         {
-            RegistryKey key = uninstallKey.CreateSubKey(name);
-            key.SetValue("DisplayName", displayName);
-            return key;
+            using (RegistryKey key = uninstallKey.CreateSubKey(name))
+            {
+                key.SetValue("DisplayName", displayName);
+            }
+        }
+
+        // Read through a new handle: under Mono, a key closed elsewhere leaves other open handles stale.
+        private object DisplayIcon(string name)
+        {
+            using (RegistryKey key = uninstallKey.OpenSubKey(name))
+            {
+                return key.GetValue("DisplayIcon");
+            }
         }
 
         private static void Fail(Exception ex)
@@ -55,20 +65,20 @@ namespace clickonce.Tests
         [Fact]
         public void SetAddRemoveProgramsIconSetsDisplayIconOfMatchingEntryOnFirstRun()
         {
-            RegistryKey ours = Entry("ClickOnceTestA", "ClickOnce Test Product");
-            RegistryKey other = Entry("ClickOnceTestB", "ClickOnce Test Product 2");
+            Entry("ClickOnceTestA", "ClickOnce Test Product");
+            Entry("ClickOnceTestB", "ClickOnce Test Product 2");
             Deploy("1.0.0.0", "true");
 
             ClickOnce.SetAddRemoveProgramsIcon("ClickOnce Test Product", iconPath, Fail);
 
-            Assert.Equal(iconPath, ours.GetValue("DisplayIcon"));
-            Assert.Null(other.GetValue("DisplayIcon"));
+            Assert.Equal(iconPath, DisplayIcon("ClickOnceTestA"));
+            Assert.Null(DisplayIcon("ClickOnceTestB"));
         }
 
         [Fact]
         public void SetAddRemoveProgramsIconReportsMissingIconAndSkipsLaterRuns()
         {
-            RegistryKey ours = Entry("ClickOnceTestA", "ClickOnce Test Product");
+            Entry("ClickOnceTestA", "ClickOnce Test Product");
             Exception caught = null;
             Deploy("1.0.0.0", "true");
             ClickOnce.SetAddRemoveProgramsIcon("ClickOnce Test Product", iconPath + ".missing", ex => caught = ex);
@@ -76,7 +86,7 @@ namespace clickonce.Tests
 
             Deploy("1.0.0.0", null);
             ClickOnce.SetAddRemoveProgramsIcon("ClickOnce Test Product", iconPath, Fail);
-            Assert.Null(ours.GetValue("DisplayIcon"));
+            Assert.Null(DisplayIcon("ClickOnceTestA"));
         }
 
         [Fact]
