@@ -25,7 +25,7 @@ namespace clickonce
             }
             else // running as .exe
             {
-                Assembly activeAssembly = System.Reflection.Assembly.GetEntryAssembly();
+                Assembly activeAssembly = Assembly.GetEntryAssembly();
                 if (activeAssembly != null)
                 {
                     // The fallback text is used only when the entry assembly has no version; with
