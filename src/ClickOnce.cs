@@ -53,10 +53,10 @@ namespace clickonce
                 {
                     // A relative appIconLocation resolves against the application base directory;
                     // the full path is what gets written to the registry.
-                    string appLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, appIconLocation);
-                    if (!File.Exists(appLocation))
+                    string appIconPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, appIconLocation);
+                    if (!File.Exists(appIconPath))
                     {
-                        throw new Exception("Icon not found at: '" + appLocation + "'");
+                        throw new Exception("Icon not found at: '" + appIconPath + "'");
                     }
 
                     using RegistryKey uninstallKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
@@ -76,7 +76,7 @@ namespace clickonce
                         // case-sensitive.
                         if (displayNameValue != null && displayNameValue.ToString() == publishProductName)
                         {
-                            subKey.SetValue("DisplayIcon", appLocation);
+                            subKey.SetValue("DisplayIcon", appIconPath);
                             break;
                         }
                     }
